@@ -1,0 +1,27 @@
+using System;
+using System.Windows.Forms;
+
+namespace ToolboxUtility {
+  public partial class FormCloseVS : Form {
+    public FormCloseVS() {
+      InitializeComponent();
+    }
+
+    /// <summary>
+    /// The product name is used so the caption matches the error message boxes.
+    /// </summary>
+    private void FormCloseVS_Load( object sender, EventArgs e ) {
+      Text = Application.ProductName + " - Warning";
+    }
+
+    private void OnClick( object sender, EventArgs e ) {
+    }
+
+    private void OnClick_Cancel( object sender, EventArgs e ) {
+    }
+
+    private void OnClick_Close( object sender, EventArgs e ) {
+    }
+
+  }
+}
