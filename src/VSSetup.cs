@@ -23,11 +23,12 @@ namespace ToolboxUtility {
   }
 
   /// <summary>
-  /// The CoClass attribute lets 'new SetupConfiguration()' create the COM object; its GUID matches
-  /// the CLSID checked in ProcessVS2017AndLater.
+  /// The CoClass attribute lets 'new SetupConfiguration()' create the COM object, whose CLSID is
+  /// the one checked in ProcessVS2017AndLater; the object is then cast to this interface, so its
+  /// GUID is that of ISetupConfiguration, which the object implements.
   /// </summary>
   [CoClass( typeof( SetupConfigurationClass ) )]
-  [ComImport, Guid( "177F0C4A-1CD3-4DE7-A32C-71DBBB9FA36D" )]
+  [ComImport, Guid( "42843719-DB4C-46C2-8E7C-64F1816EFD5B" )]
   public interface SetupConfiguration : ISetupConfiguration2, ISetupHelper {
   }
 
