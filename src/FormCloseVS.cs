@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Windows.Forms;
 
 namespace ToolboxUtility {
@@ -15,12 +16,19 @@ namespace ToolboxUtility {
     }
 
     private void OnClick( object sender, EventArgs e ) {
+      DialogResult = DialogResult.OK;
     }
 
     private void OnClick_Cancel( object sender, EventArgs e ) {
+      DialogResult = DialogResult.Abort;
     }
 
     private void OnClick_Close( object sender, EventArgs e ) {
+      foreach( Process process in VSProcesses.GetList() ) {
+        process.CloseMainWindow();
+        process.WaitForExit();
+      }
+      DialogResult = DialogResult.OK;
     }
 
   }
