@@ -179,9 +179,8 @@ namespace ToolboxUtility {
           }
           asmInfo.ComponentNames = new List<string>();
           foreach( Type type in asm.GetTypes() ) {
-            // Takes only types whose direct base type implements IComponent, so a component class
-            // with a plain base is still included through that base.
-            if( type.IsClass && type.IsPublic && !type.IsAbstract && !type.IsSealed && type.BaseType != null && typeof( IComponent ).IsAssignableFrom( type.BaseType ) ) {
+            // Takes the types that implement IComponent, themselves or through a base class.
+            if( type.IsClass && type.IsPublic && !type.IsAbstract && !type.IsSealed && typeof( IComponent ).IsAssignableFrom( type ) ) {
               bool isTCItem = true;
               arr = type.GetCustomAttributes( typeof( ToolboxItemAttribute ), true );
               // A ToolboxItem(false) attribute gives a null item type, which excludes the class
