@@ -261,7 +261,7 @@ namespace ToolboxUtility {
         RegistryKey myRegKey = regKeyTCI.CreateSubKey( asmInfo.FullName );
         myRegKey.SetValue( "", fTabName );
         myRegKey.SetValue( "CodeBase", asmInfo.CodeBase );
-        myRegKey.SetValue( "TargetFramework", asmInfo.TargetFramework );
+        myRegKey.SetValue( "TargetFramework", asmInfo.TargetFramework ?? "" );
         RegistryKey myRegKeyITC = myRegKey.CreateSubKey( "ItemCategories" );
         foreach( string componentName in asmInfo.ComponentNames ) {
           myRegKeyITC.SetValue( componentName, fTabName );

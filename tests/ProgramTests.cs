@@ -1,7 +1,10 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
 using Microsoft.Win32;
 using Xunit;
 
@@ -64,7 +67,11 @@ namespace ToolboxUtility.Tests {
       AddEdition( @"VisualStudio\11.0", false );
       // Without the setup configuration CLSID key no instance is touched.
       string instance = AddInstance( "vs", true );
-      Assert.Equal( 0, Run( instance, "s", "i", "dll:" + Dll, "tab:My Tab" ) );
+      // A DLL without a TargetFrameworkAttribute, as older compilers build them.
+      AssemblyBuilder builder = AppDomain.CurrentDomain.DefineDynamicAssembly( new AssemblyName( "NoFramework" ), AssemblyBuilderAccess.Save, fTempDir );
+      builder.DefineDynamicModule( "NoFramework", "NoFramework.dll" ).DefineType( "NoFramework.Part", TypeAttributes.Public, typeof( Component ) ).CreateType();
+      builder.Save( "NoFramework.dll" );
+      Assert.Equal( 0, Run( instance, "s", "i", "dll:" + Dll, "dll:" + Path.Combine( fTempDir, "NoFramework.dll" ), "tab:My Tab" ) );
       foreach( string edition in new string[] { @"VisualStudio\14.0", @"WDExpress\12.0" } ) {
         using( RegistryKey key = Registry.LocalMachine.OpenSubKey( VSKey + edition ) )
         using( RegistryKey asmKey = key.OpenSubKey( @"ToolboxControlsInstaller\" + FullName ) )
@@ -75,6 +82,11 @@ namespace ToolboxUtility.Tests {
           Assert.Equal( ".NETFramework,Version=v4.8", asmKey.GetValue( "TargetFramework" ) );
           Assert.Equal( Components.OrderBy( name => name ), itemsKey.GetValueNames().OrderBy( name => name ) );
           Assert.All( Components, name => Assert.Equal( "My Tab", itemsKey.GetValue( name ) ) );
+        }
+        using( RegistryKey asmKey = Registry.LocalMachine.OpenSubKey( VSKey + edition + @"\ToolboxControlsInstaller\" + builder.FullName ) )
+        using( RegistryKey itemsKey = asmKey.OpenSubKey( "ItemCategories" ) ) {
+          Assert.Equal( "", asmKey.GetValue( "TargetFramework" ) );
+          Assert.Equal( "My Tab", itemsKey.GetValue( "NoFramework.Part" ) );
         }
       }
       using( RegistryKey key = Registry.LocalMachine.OpenSubKey( VSKey + @"VisualStudio\11.0" ) ) {
