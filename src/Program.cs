@@ -127,8 +127,9 @@ namespace ToolboxUtility {
           DisplayError( "DLL not specified." );
           return RET_ERR_ARG;
         }
-        // The tab name is required for both actions; it also names the pkgdef extension folder.
-        if( fTabName == null ) {
+        // The tab name is required for both actions; it also names the pkgdef extension folder, so
+        // an empty one would stand for the whole Extensions folder.
+        if( string.IsNullOrEmpty( fTabName ) ) {
           DisplayError( "Tab name not specified." );
           return RET_ERR_ARG;
         }

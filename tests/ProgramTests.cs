@@ -116,6 +116,7 @@ namespace ToolboxUtility.Tests {
     [InlineData( "s i tab:T tab:U" )]
     [InlineData( "s tab:T" )]
     [InlineData( "s u" )]
+    [InlineData( "s u tab:" )]
     [InlineData( "s i dll:missing.dll tab:T" )]
     public void ArgumentErrorGivesExitCode1( string args ) {
       Assert.Equal( 1, Run( null, args.Split( ' ' ) ) );
