@@ -253,6 +253,8 @@ namespace ToolboxUtility {
       // Updating this timestamp makes the IDE reload its toolbox configuration. It is written for
       // both actions.
       regKey.SetValue( "ConfigurationChanged", DateTime.Now.ToFileTime(), RegistryValueKind.QWord );
+      regKeyTCI.Close();
+      regKey.Close();
     }
 
     private static void CreateTCIRecords( RegistryKey regKeyTCI ) {
@@ -267,6 +269,8 @@ namespace ToolboxUtility {
         foreach( string componentName in asmInfo.ComponentNames ) {
           myRegKeyITC.SetValue( componentName, fTabName );
         }
+        myRegKeyITC.Close();
+        myRegKey.Close();
       }
     }
 
