@@ -293,7 +293,6 @@ namespace ToolboxUtility {
         return RET_OK;
       try {
         SetupConfiguration cfgClass = new SetupConfiguration();
-        ISetupHelper setupHelper = (ISetupHelper)cfgClass;
         IEnumSetupInstances e = cfgClass.EnumAllInstances();
         int fetched;
         ISetupInstance[] rgelt = new ISetupInstance[1];
