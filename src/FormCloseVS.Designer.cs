@@ -55,7 +55,7 @@ namespace ToolboxUtility {
       this.buttonContinue.TabIndex = 2;
       this.buttonContinue.Text = "Continue";
       this.buttonContinue.UseVisualStyleBackColor = true;
-      this.buttonContinue.Click += new System.EventHandler( this.OnClick );
+      this.buttonContinue.Click += new System.EventHandler( this.OnClick_Continue );
       // 
       // buttonCancel
       // 

@@ -15,7 +15,7 @@ namespace ToolboxUtility {
       Text = Application.ProductName + " - Warning";
     }
 
-    private void OnClick( object sender, EventArgs e ) {
+    private void OnClick_Continue( object sender, EventArgs e ) {
       DialogResult = DialogResult.OK;
     }
 
