@@ -302,7 +302,7 @@ namespace ToolboxUtility {
           if( fetched <= 0 )
             break;
           string vsExtensionsPath = Path.Combine( rgelt[0].GetInstallationPath(), "Common7\\IDE\\Extensions" );
-          PkgdefFileMethod( vsExtensionsPath );
+          TCIPkgdefMethod( vsExtensionsPath );
         }
       } catch {
         return RET_VS2017_PROB_FLAG;
@@ -310,7 +310,7 @@ namespace ToolboxUtility {
       return RET_OK;
     }
 
-    private static void PkgdefFileMethod( string vsExtensionsPath ) {
+    private static void TCIPkgdefMethod( string vsExtensionsPath ) {
       if( !Directory.Exists( vsExtensionsPath ) )
         return;
       string myExtensionPath = Path.Combine( vsExtensionsPath, fTabName );
